@@ -51,8 +51,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Polyline path = (Polyline)pathEntity;
             Point3d centre = profile.Corners.Aggregate(Point3d.Origin, (a, p) => a + p.GetAsVector() / profile.Corners.Count);
             int home = Enumerable.Range(0, path.NumberOfVertices).OrderBy(i => path.GetPoint3dAt(i).DistanceTo(centre)).First();
+            Point3d stand = path.GetPoint3dAt(home);
             Vector3d across = Across(path, home);
-            List<double[]> offsets = profile.Corners.Select(c => new[] { (c - path.GetPoint3dAt(home)).DotProduct(across), c.Z - path.GetPoint3dAt(home).Z }).ToList();
+            List<double[]> offsets = profile.Corners.Select(c => new[] { (c - stand).DotProduct(across), c.Z - stand.Z }).ToList();
 
             Points.Clear();
             for (int i = 0; i < path.NumberOfVertices; i++)
