@@ -1,5 +1,6 @@
 // Stand-in for AutoCAD's .NET API (Autodesk.AutoCAD.DatabaseServices): an in-memory drawing with
-// block tables, block references and attributes; transactions have no undo.
+// block tables, block references and attributes; transactions have no undo. When the outermost
+// transaction ends, the objects it opened are closed, and reading a closed one fails.
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using System;
@@ -17,14 +18,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public RXClass ObjectClass => new RXClass(Object.DxfName);
     }
 
-    public abstract class DBObject
+    public abstract class DBObject : IDisposable
     {
         public ObjectId ObjectId { get; internal set; }
         internal abstract string DxfName { get; }
+        internal bool IsReadEnabled { get; set; } = true;
+        protected T Read<T>(T value) => IsReadEnabled ? value : throw new InvalidOperationException("Not open for read");
+        public void Dispose() { }
     }
 
-    public class DBObjectCollection : List<DBObject>
+    public class DBObjectCollection : List<DBObject>, IDisposable
     {
+        public void Dispose() { }
     }
 
     public abstract class Entity : DBObject
@@ -55,15 +60,32 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class TransactionManager
     {
-        public Transaction StartTransaction() => new Transaction();
+        private int _active;
+        private readonly List<DBObject> _opened = new List<DBObject>();
+        public Transaction StartTransaction() { _active++; return new Transaction(this); }
+
+        internal void Open(DBObject obj)
+        {
+            obj.IsReadEnabled = true;
+            _opened.Add(obj);
+        }
+
+        internal void End()
+        {
+            if (--_active > 0) return;
+            _opened.ForEach(obj => obj.IsReadEnabled = false);
+            _opened.Clear();
+        }
     }
 
     public class Transaction : IDisposable
     {
-        public DBObject GetObject(ObjectId id, OpenMode mode) => id.Object;
-        public void AddNewlyCreatedDBObject(DBObject obj, bool add) { }
-        public void Commit() { }
-        public void Dispose() { }
+        private TransactionManager _manager;
+        internal Transaction(TransactionManager manager) { _manager = manager; }
+        public DBObject GetObject(ObjectId id, OpenMode mode) { _manager.Open(id.Object); return id.Object; }
+        public void AddNewlyCreatedDBObject(DBObject obj, bool add) => _manager.Open(obj);
+        public void Commit() => Dispose();
+        public void Dispose() { _manager?.End(); _manager = null; }
     }
 
     public class BlockTable : DBObject
@@ -86,7 +108,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public const string ModelSpace = "*Model_Space";
         private readonly List<ObjectId> _entities = new List<ObjectId>();
         internal override string DxfName => "BLOCK_RECORD";
-        public string Name { get; set; }
+        private string _name;
+        public string Name { get => Read(_name); set => _name = value; }
 
         public ObjectId AppendEntity(Entity entity)
         {
@@ -104,7 +127,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal override string DxfName => "INSERT";
         public ObjectId BlockTableRecord { get; }
         public ObjectId DynamicBlockTableRecord => BlockTableRecord;
-        public Matrix3d BlockTransform { get; set; }
+        private Matrix3d _transform;
+        public Matrix3d BlockTransform { get => Read(_transform); set => _transform = value; }
         public Point3d Position => Point3d.Origin.TransformBy(BlockTransform);
         public AttributeCollection AttributeCollection { get; } = new AttributeCollection();
 
@@ -141,8 +165,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class AttributeReference : Entity
     {
+        private string _text;
         internal override string DxfName => "ATTRIB";
         public string Tag { get; set; }
-        public string TextString { get; set; }
+        public string TextString { get => Read(_text); set => _text = value; }
     }
 }

@@ -14,7 +14,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal override string DxfName => "LWPOLYLINE";
         public bool Closed { get; set; }
         public double Elevation { get; set; }
-        public int NumberOfVertices => _points.Count;
+        public int NumberOfVertices => Read(_points).Count;
         public Vector3d Normal { get => _normal; set => _normal = value.GetNormal(); }
 
         public void AddVertexAt(int index, Point2d point, double bulge, double startWidth, double endWidth)
@@ -23,10 +23,19 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _bulges.Insert(index, bulge);
         }
 
-        public Point2d GetPoint2dAt(int index) => _points[index];
-        public double GetBulgeAt(int index) => _bulges[index];
+        public Point2d GetPoint2dAt(int index) => Read(_points)[index];
+        public double GetBulgeAt(int index) => Read(_bulges)[index];
         public void SetBulgeAt(int index, double bulge) => _bulges[index] = bulge;
-        public Point3d GetPoint3dAt(int index) => ToWorld(_points[index]);
+        public Point3d GetPoint3dAt(int index) => ToWorld(Read(_points)[index]);
+
+        // A copy outside the database
+        public object Clone()
+        {
+            Polyline copy = new Polyline { Closed = Closed, Normal = Normal, Elevation = Elevation, Layer = Layer };
+            copy._points.AddRange(_points);
+            copy._bulges.AddRange(_bulges);
+            return copy;
+        }
 
         public double Length
         {
