@@ -10,8 +10,9 @@ namespace Block_Functions
             using (Transaction transaction = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
                 BlockReference br = transaction.GetObject(id, OpenMode.ForRead) as BlockReference;
+                Matrix3d? matrix = br?.BlockTransform;
                 transaction.Commit();
-                return br?.BlockTransform;
+                return matrix;
             }
         }
 
@@ -20,8 +21,9 @@ namespace Block_Functions
             using (Transaction transaction = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
                 BlockReference br = transaction.GetObject(id, OpenMode.ForRead) as BlockReference;
+                Point3d? position = br?.Position;
                 transaction.Commit();
-                return br?.Position;
+                return position;
             }
         }
 
@@ -35,8 +37,9 @@ namespace Block_Functions
                 BlockReference br = transaction.GetObject(id, OpenMode.ForRead) as BlockReference;
                 ObjectId btrId = effectiveName ? br.DynamicBlockTableRecord : br.BlockTableRecord;
                 BlockTableRecord btr = transaction.GetObject(btrId, OpenMode.ForRead) as BlockTableRecord;
+                string name = btr.Name;
                 transaction.Commit();
-                return btr.Name;
+                return name;
             }
         }
 
@@ -123,8 +126,9 @@ namespace Block_Functions
             using (Transaction transaction = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
                 AttributeReference ar = Attribute_Handler.FindAttribute(transaction, blockReferenceId, tag, OpenMode.ForRead);
+                string value = ar?.TextString;
                 transaction.Commit();
-                return ar?.TextString;
+                return value;
             }
         }
     }

@@ -115,6 +115,7 @@ namespace CPMV
                 } catch (System.Exception e)
                 {
                     string msg = e.Message;
+                    User_Handler.WriteLine(msg);
                 }
             }
 
@@ -169,12 +170,14 @@ namespace CPMV
                 sob.Align = SweepOptionsAlignOption.AlignSweepEntityToPath;
                 solid.SetDatabaseDefaults();
                 // The profile is closed, so it bounds a single region.
-                Region region = Region.CreateFromCurves(new DBObjectCollection() { profile })[0] as Region;
-                solid.CreateSweptSolid(region, sweepingCurve, sob.ToSweepOptions());
+                using (DBObjectCollection regions = Region.CreateFromCurves(new DBObjectCollection() { profile }))
+                using (Region region = regions[0] as Region)
+                    solid.CreateSweptSolid(region, sweepingCurve, sob.ToSweepOptions());
             }catch
             {
                 // Null tells the caller that no volume was built.
                 User_Handler.WriteLine("Create Sweeping Solid Faild");
+                solid.Dispose();
                 return null;
             }
 
@@ -303,7 +306,8 @@ namespace CPMV
                         // center lines.
                         if (!acceptableLayerNames.Contains(poly.Layer)) continue;
                         if (poly.Length < 600) continue;
-                        centerLinesFound.Add(poly);
+                        // A copy outside the database, still readable once the transaction ends
+                        centerLinesFound.Add(poly.Clone() as Polyline);
                     }
                 }
                 catch { }
