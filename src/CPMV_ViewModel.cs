@@ -75,12 +75,11 @@ namespace CPMV
         public bool IsLeft { get => Direction == "Left";}
         public string Width
         {
-            // Reads the same setting as vol_width, by key.
-            get => (string)Settings.Default["vol_width"];
+            get => Settings.Default.vol_width;
             set
             {
                 _width = value;
-                Settings.Default["vol_width"] = value;
+                Settings.Default.vol_width = value;
                 Settings.Default.Save();
                 OnPropertyChanged(nameof(Width));
             }
