@@ -23,9 +23,6 @@ namespace CPMV
         [CommandMethod("CPMV")]
         public void cmdCPMV()
         {
-            Document doc = Application.DocumentManager.MdiActiveDocument;
-            Editor ed = doc.Editor;
-
             CPMV_ViewModel vm = new CPMV_ViewModel();
             CPMV_View view = new CPMV_View(vm);
 
@@ -61,7 +58,7 @@ namespace CPMV
                     if (id.ObjectClass.DxfName != "INSERT") continue;
                     // Get Transformation Matrix
                     Matrix3d? matrix = Block_Handler.GetTransformationMatrix(id);
-                    if (matrix == null || !matrix.HasValue) continue;
+                    if (!matrix.HasValue) continue;
                     // The displacement below moves the insertion point to the requested level,
                     // e.g. insertion Z 300 and level 1200 give +900. PreMultiplyBy puts it on the
                     // left, so the block transform runs first and the Z shift after it. A null
@@ -114,8 +111,7 @@ namespace CPMV
 
                 } catch (System.Exception e)
                 {
-                    string msg = e.Message;
-                    User_Handler.WriteLine(msg);
+                    User_Handler.WriteLine(e.Message);
                 }
             }
 
@@ -186,14 +182,12 @@ namespace CPMV
 
         private static Polyline GenerateSweepingProfile(int width, int height, Polyline sweepingCurve)
         {
-            Point3d start = sweepingCurve.GetPoint3dAt(0);
             Point3d end = sweepingCurve.GetPoint3dAt(sweepingCurve.NumberOfVertices - 1); // Last Point of Curve to Determine Direction
-            Point3d cursor = end; // Determine Normal Vector
 
             // The profile sits at the end point of the curve and faces along its tangent there.
-            double param = sweepingCurve.GetParameterAtPoint(cursor);
+            double param = sweepingCurve.GetParameterAtPoint(end);
             Vector3d normal = sweepingCurve.GetFirstDerivative(param);
-            Vector3d displacement = new Vector3d(cursor.X, cursor.Y, 0);
+            Vector3d displacement = new Vector3d(end.X, end.Y, 0);
             // Create Profile
             Polyline poly = new Polyline();
             // Integer division: width 1001 gives p1.X -500 and p2.X 501.
