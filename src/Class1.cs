@@ -225,11 +225,11 @@ namespace CPMV
 
         private static Polyline FindFlattenedPolyline(Polyline poly)
         {
-            bool flag = false;
+            bool notFlat = false;
             // double.Epsilon is the smallest positive double, so any nonzero Z counts as not flat.
             for (int i = 0; i < poly.NumberOfVertices; i++)
-                if (Math.Abs(poly.GetPoint3dAt(i).Z) > double.Epsilon) { flag = true; break; }
-            if (!flag) return poly;
+                if (Math.Abs(poly.GetPoint3dAt(i).Z) > double.Epsilon) { notFlat = true; break; }
+            if (!notFlat) return poly;
 
             // A line that is not flat becomes a straight two-point line from start to end,
             // dropping inner vertices and bulges. A flat line is returned as the same object.
@@ -257,18 +257,18 @@ namespace CPMV
                 {
                     // On the other side the line is lengthened by 135 along block X: backwards at
                     // the start for a divert, forwards at the end for a merge.
-                    Vector2d screwVector = new Vector2d(135,0);
+                    Vector2d extendingVector = new Vector2d(135,0);
                     // Ascending order, so this takes the shortest candidate.
-                    Polyline longestPoly = polys.OrderBy(x => x.Length).FirstOrDefault();
+                    Polyline centerLine = polys.OrderBy(x => x.Length).FirstOrDefault();
                     if (name.StartsWith("CB6-3_DIVERT"))
                     {
-                        longestPoly = ExtendPolylineAtStart(longestPoly,-screwVector);
+                        centerLine = ExtendPolylineAtStart(centerLine,-extendingVector);
                     }
                     else
                     {
-                        longestPoly = ExtendPolylineAtEnd(longestPoly,screwVector);
+                        centerLine = ExtendPolylineAtEnd(centerLine,extendingVector);
                     }
-                    return longestPoly;
+                    return centerLine;
                 }
             }
             // Other blocks use the first matching polyline in definition order.
